@@ -1,0 +1,66 @@
+using System;
+using System.Runtime.Serialization;
+using Tao.OpenGl;
+namespace Talnetec.Glue
+{
+	[Serializable]
+	public class Material : ISerializable {
+		public string Name;
+		/// <summary>
+		/// Textures are not stored by the formatter; GetObjectData writes their file names and the
+		/// serialization constructor reloads them.
+		/// </summary>
+		[NonSerialized] public Texture Diffuse;
+		[NonSerialized] public Texture Lightmap;
+
+		
+		
+		//serialization constructor
+		protected Material (SerializationInfo info, StreamingContext context)
+		{
+			string d = info.GetString("Diffuse");
+			// Each file name is used as both arguments to LoadTexture.
+			Diffuse = TextureManager.LoadTexture(d, d);
+
+			string l = info.GetString("Lightmap");				
+			Lightmap = TextureManager.LoadTexture(l, l);
+		}
+		//this method gets called during serialization
+		public void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			// Both textures must be set when serializing, since their Filename is read here.
+			info.AddValue("Diffuse", Diffuse.Filename);
+			info.AddValue("Lightmap", Lightmap.Filename);
+		}
+		
+		public Material(string name) 
+			: this(){
+			this.Name = name;
+		}
+		
+		public Material() {
+			
+		}
+		
+		public void Bind() {
+			// Diffuse goes to texture unit 0 and the lightmap to unit 1; a null texture leaves
+			// that unit as it was.
+			Gl.glActiveTextureARB(Gl.GL_TEXTURE0);
+			if (Diffuse != null) {
+				Diffuse.Bind();
+			}
+			Gl.glActiveTextureARB(Gl.GL_TEXTURE1);
+			if (Lightmap != null) {
+				Lightmap.Bind();
+			}
+		}
+		
+		public void UnBind() {
+			
+		}
+		
+		public void SetShader(Shader shader) {
+			
+		}
+	}
+}
