@@ -184,19 +184,16 @@ namespace Talnetec.Effects
         }
 
         /// <summary>
-        /// GL writes the log into an unmanaged ANSI buffer of the reported length, filled with
-        /// NULs. The text is read back up to the first NUL, and the buffer is then freed.
+        /// GL writes the log into a buffer of the reported length.
         /// </summary>
         private void PrintPixelshaderLog(int handle1)
         {
             int length;
             Gl.glGetObjectParameterivARB(handle1, Gl.GL_OBJECT_INFO_LOG_LENGTH_ARB, out length);
             int retLength;
-            string str = new string('\0', length);
-            IntPtr ptr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(str);
+            System.Text.StringBuilder ptr = new System.Text.StringBuilder(length);
             Gl.glGetInfoLogARB(handle1, length, out retLength, ptr);
-            string message = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(ptr);
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+            string message = ptr.ToString();
             Console.WriteLine(message);
         }
 
@@ -208,7 +205,7 @@ namespace Talnetec.Effects
         private void checkShader()
         {
 
-            Console.WriteLine("shader language version: " + System.Runtime.InteropServices.Marshal.PtrToStringAnsi(Gl.glGetString(Gl.GL_SHADING_LANGUAGE_VERSION_ARB)));
+            Console.WriteLine("shader language version: " + Gl.glGetString(Gl.GL_SHADING_LANGUAGE_VERSION_ARB));
 
             if (!GlExtensionLoader.IsExtensionSupported("GL_ARB_shading_language_100"))
                 throw new Exception("i need GL_ARB_shading_language_100");

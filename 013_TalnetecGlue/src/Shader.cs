@@ -189,16 +189,12 @@ namespace Talnetec.Glue
 			Gl.glGetObjectParameterivARB(handle,Gl.GL_OBJECT_INFO_LOG_LENGTH_ARB,out loglen);
 						
 			int charsWritten;			
-			// The buffer is filled with loglen NULs so StringToHGlobalAnsi allocates enough room
-			// for GL to write the log into.
-			string logCont = new string('\0',loglen);
-			
-			IntPtr logP = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(logCont);
+			// GL writes the log into a buffer of loglen characters.
+			System.Text.StringBuilder logP = new System.Text.StringBuilder(loglen);
 			
 			Gl.glGetInfoLogARB(handle,loglen,out charsWritten,logP);
 						
-		    // The HGlobal buffer is never freed here.
-		    string infolog = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(logP);
+		    string infolog = logP.ToString();
 			
 			Console.WriteLine("GLSL Infolog [" + infolog + "]" );
 			

@@ -42,9 +42,9 @@ namespace Talnetec.Video {
 
 		// These strings are read after SDL_SetVideoMode because glGetString needs a current GL
 		// context.
-		glVersion = Marshal.PtrToStringAnsi(Gl.glGetString(Gl.GL_VERSION));
-        videoCard = Marshal.PtrToStringAnsi(Gl.glGetString(Gl.GL_RENDERER));
-        vendor = Marshal.PtrToStringAnsi(Gl.glGetString(Gl.GL_VENDOR));
+		glVersion = Gl.glGetString(Gl.GL_VERSION);
+        videoCard = Gl.glGetString(Gl.GL_RENDERER);
+        vendor = Gl.glGetString(Gl.GL_VENDOR);
 
 
 		Console.WriteLine("GL_VERSION:"+glVersion);
