@@ -15,6 +15,18 @@ namespace Talnetec.Glue
 		[NonSerialized]
     	Console console;
     	
+		/// <summary>
+		/// The head of SDL 1.2's SDL_Surface as SDL lays it out on this machine; Tao's
+		/// Sdl.SDL_Surface has the 32-bit layout.
+		/// </summary>
+		struct SdlSurface {
+			public int flags;
+			public IntPtr format;
+			public int w, h;
+			public short pitch;
+			public IntPtr pixels;
+		}
+    	
 		public string Name;		
 		public string Filename;
 
@@ -89,7 +101,7 @@ namespace Talnetec.Glue
         		throw new Exception("error loading image :" + filename);
         	}
         	
-			Sdl.SDL_Surface surf = (Sdl.SDL_Surface)Marshal.PtrToStructure(tempSurface,typeof(Sdl.SDL_Surface));
+			SdlSurface surf = (SdlSurface)Marshal.PtrToStructure(tempSurface,typeof(SdlSurface));
 			console.WriteLine("H = " + surf.h);
 			
 			int channels = 0;

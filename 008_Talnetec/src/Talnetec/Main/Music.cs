@@ -20,6 +20,9 @@ namespace Talnetec.Main
 		
 		DateTime 		start;
 		bool einde;
+		// The mixer keeps only a pointer to the finished callback, so the delegate is held here
+		// for as long as it is hooked.
+		SdlMixer.MusicFinishedDelegate finished;
 		
 		public void called()
 		{
@@ -27,14 +30,14 @@ namespace Talnetec.Main
 		}
 		public Music()
 		{
-			// Hooks the finished callback, though it does not raise Video.Quit.
-			SdlMixer.Mix_HookMusicFinished(called);
+			finished = new SdlMixer.MusicFinishedDelegate(called);
+			SdlMixer.Mix_HookMusicFinished(finished);
 			einde= false;
 			Sdl.SDL_Init(Sdl.SDL_INIT_AUDIO);
 
 			
 			int audio_rate = 44100;
-			short audio_format = SdlMixer.MIX_DEFAULT_FORMAT;
+			short audio_format = (short)SdlMixer.MIX_DEFAULT_FORMAT;
 			int audio_channels = 2;
 			int audio_buffers = 4096;
 		
@@ -89,8 +92,9 @@ namespace Talnetec.Main
 		public void Play(string fileName)
 		{
 			IntPtr 		music;
-			// The delegate is created but never registered with the mixer.
-			SdlMixer.MusicFinishedDelegate finished = new SdlMixer.MusicFinishedDelegate(MusicFinished);
+			// When the track ends, MusicFinished ends the demo.
+			finished = new SdlMixer.MusicFinishedDelegate(MusicFinished);
+			SdlMixer.Mix_HookMusicFinished(finished);
 			
 			music = SdlMixer.Mix_LoadMUS( fileName );
 
@@ -110,6 +114,7 @@ namespace Talnetec.Main
 		
 		public void Stop()
 		{
+			SdlMixer.Mix_HaltMusic();
 		}
 		
 		public void MusicFinished()
