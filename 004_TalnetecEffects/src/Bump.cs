@@ -77,7 +77,7 @@ namespace Talnetec.Effects
           Gl.glBindTexture(Gl.GL_TEXTURE_2D, t1.Id);
           Gl.glEnable(Gl.GL_TEXTURE_2D);
           
-          shader.SetUniform("Texture1", 0);
+          shader.SetUniform("Texture1", 1);
           Gl.glActiveTextureARB(Gl.GL_TEXTURE1);    
           Gl.glBindTexture(Gl.GL_TEXTURE_2D, t2.Id);
           Gl.glEnable(Gl.GL_TEXTURE_2D);

@@ -80,6 +80,7 @@ namespace Talnetec.Effects
         public override object Draw()
         {
             Glue.Texture map0 = (Glue.Texture)textureMap.Value;
+            Glue.Texture map1 = (Glue.Texture)distortMap.Value;
             
             ((Parser)passes.Value).SetVar(0, (double)timer.Value);
             ((Parser)radius.Value).SetVar(0, (double)timer.Value);
@@ -92,7 +93,7 @@ namespace Talnetec.Effects
 
             shader.Bind();
 
-            shader.SetUniform("blurPasses", (float)blurPasses);
+            shader.SetUniform("blurPasses", blurPasses);
             shader.SetUniform("blurRadius", (float)blurRadius);
             shader.SetUniform("distortRadius", (float)distortRadius);
 
@@ -104,6 +105,10 @@ namespace Talnetec.Effects
             Gl.glLoadIdentity();
 
             Gl.glEnable(Gl.GL_TEXTURE_2D);
+
+            shader.SetUniform("Texture1", 1);
+            Gl.glActiveTextureARB(Gl.GL_TEXTURE1_ARB);
+            Gl.glBindTexture(Gl.GL_TEXTURE_2D, map1.Id);
 
             shader.SetUniform("Texture0", 0);
             Gl.glActiveTextureARB(Gl.GL_TEXTURE0_ARB);

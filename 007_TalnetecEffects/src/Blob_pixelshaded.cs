@@ -81,7 +81,7 @@ namespace Talnetec.Effects {
 						"void main()",
 						"{",
 						"vec4 v = vec4(gl_Vertex);",
-						"v.z = 0.0",
+						"v.z = 0.0;",
 						"gl_Position = gl_ModelViewProjectionMatrix * v;",
 						"}"
 						};
@@ -97,8 +97,8 @@ namespace Talnetec.Effects {
 						@"}"
 						};
 			
-			Gl.glShaderSourceARB( fshader, 1, fsource,null);
-			Gl.glShaderSourceARB( vshader, 1, vsource,null);
+			Gl.glShaderSourceARB( fshader, fsource.Length, fsource,null);
+			Gl.glShaderSourceARB( vshader, vsource.Length, vsource,null);
 			 Gl.glCompileShaderARB(fshader);
 			 Gl.glCompileShaderARB(vshader);
 			 program = Gl.glCreateProgramObjectARB();
@@ -276,6 +276,7 @@ namespace Talnetec.Effects {
 				Gl.glVertex3d(((Vertex)vertices[c]).x*(radi),((Vertex)vertices[c]).y*(radi),((Vertex)vertices[c]).z*(radi));
 			}
 			Gl.glEnd();
+			Gl.glUseProgramObjectARB(0);
 			Gl.glPopMatrix();
 			Gl.glDisable(Gl.GL_TEXTURE_GEN_S);
 			Gl.glDisable(Gl.GL_TEXTURE_GEN_T);

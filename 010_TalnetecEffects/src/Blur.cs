@@ -77,7 +77,7 @@ namespace Talnetec.Effects {
 					data[p] = (yr | (yg << 8));
 				}
 			}
-			Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, width, height, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, data);
+			Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, width, height, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_INT_8_8_8_8, data);
 
 			return 0;
 		}

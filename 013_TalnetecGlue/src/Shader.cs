@@ -101,9 +101,9 @@ namespace Talnetec.Glue
 		public void SetVertexByString(string data){
 		
 			handle_vert = Gl.glCreateShaderObjectARB(Gl.GL_VERTEX_SHADER_ARB);
-			// Splitting on '\n' drops the newlines, so each source string lacks its line break
-			// when GL concatenates them; a "//" comment would then swallow the following lines.
-			string[] prg  = data.Split(new char[]{'\n'});
+			// The source goes to GL as one string, so its line breaks stay and a "//" comment ends
+			// at its line.
+			string[] prg  = new string[]{data};
         	int compiled;
         	int logLength;
 			
@@ -139,7 +139,7 @@ namespace Talnetec.Glue
 		public void SetFragmentByString(string data){
 			
 			handle_frag = Gl.glCreateShaderObjectARB(Gl.GL_FRAGMENT_SHADER_ARB);
-			string[] prg  = data.Split(new char[]{'\n'}) ;
+			string[] prg  = new string[]{data};
 				
 			int compiled,logLength;
 			
