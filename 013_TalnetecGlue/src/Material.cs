@@ -12,6 +12,8 @@ namespace Talnetec.Glue
 		/// </summary>
 		[NonSerialized] public Texture Diffuse;
 		[NonSerialized] public Texture Lightmap;
+		// Bound with the textures; null draws without a shader.
+		[NonSerialized] Shader shader;
 
 		
 		
@@ -53,14 +55,19 @@ namespace Talnetec.Glue
 			if (Lightmap != null) {
 				Lightmap.Bind();
 			}
+			if (shader != null) {
+				shader.Bind();
+			}
 		}
 		
 		public void UnBind() {
-			
+			if (shader != null) {
+				shader.UnBind();
+			}
 		}
 		
 		public void SetShader(Shader shader) {
-			
+			this.shader = shader;
 		}
 	}
 }

@@ -125,8 +125,8 @@ namespace Talnetec.Main
 		}			
 
 		/// <summary>
-		/// Parameter children are accepted but not applied. The shader attribute is read and then
-		/// left unused.
+		/// Parameter children are accepted but not applied. The shader attribute names a shader
+		/// that a shaders element built before.
 		/// </summary>
 		public Material LoadMaterial(XmlNode nodeList)
 		{
@@ -134,6 +134,7 @@ namespace Talnetec.Main
 				string effectName = nodeList.Attributes.GetNamedItem("shader").InnerText;
 				
 				Material material__ = new Material( materialName);
+				material__.SetShader( ShaderManager.Get( effectName ) );
 				
 				foreach ( XmlNode node in nodeList.ChildNodes )
 				{
