@@ -99,7 +99,8 @@ public class FontBitmapped
 	}
 
 	/// <summary>
-	/// The x, y and text arguments are ignored; the two fixed lines are drawn instead.
+	/// Clears the screen and draws the text in white with its baseline at x, y, in a space of 80
+	/// by 50 units over the viewport.
 	/// </summary>
 	public void Write(int x, int y, string text)
 	{
@@ -112,11 +113,8 @@ public class FontBitmapped
 	    Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
 	    Gl.glColor3fv(color);
 
-	    Gl.glRasterPos2i((int)20, 60);
-	    PrintString("GUIDELINE RULES THE DEMOSCENE");
-
-	    Gl.glRasterPos2i((int)20, 40);
-	    PrintString("OVER A LAZY DOG");
+	    Gl.glRasterPos2i(x, y);
+	    PrintString(text);
 
 	    Gl.glFlush();
 	    Gl.glPopMatrix ();
