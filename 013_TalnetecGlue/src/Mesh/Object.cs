@@ -39,7 +39,7 @@ namespace Talnetec.Glue.Mesh
 
 		/// <summary>
 		/// Draws every mesh at time, the fraction 0..1 of the animation, seen through the selected
-		/// camera.
+		/// camera; both matrices are left as they were.
 		/// </summary>
 		public void Draw (double time)
 		{
@@ -48,10 +48,12 @@ namespace Talnetec.Glue.Mesh
 			Gl.glGetIntegerv(Gl.GL_VIEWPORT, viewport);
 
 			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 			Glu.gluPerspective(camera.Fov, (double)viewport[2] / viewport[3], camera.ClipNear, camera.ClipFar);
 
 			Gl.glMatrixMode(Gl.GL_MODELVIEW);
+			Gl.glPushMatrix();
 			Gl.glLoadIdentity();
 			Gl.glRotated(Sample(path, Keyframer.ChannelType.Roll, time), 0, 0, 1);
 			Glu.gluLookAt(Sample(path, Keyframer.ChannelType.Pos_x, time), Sample(path, Keyframer.ChannelType.Pos_y, time), Sample(path, Keyframer.ChannelType.Pos_z, time),
@@ -68,6 +70,10 @@ namespace Talnetec.Glue.Mesh
 			Gl.glActiveTextureARB(Gl.GL_TEXTURE1_ARB);
 			Gl.glDisable(Gl.GL_TEXTURE_2D);
 			Gl.glActiveTextureARB(Gl.GL_TEXTURE0_ARB);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(Gl.GL_PROJECTION);
+			Gl.glPopMatrix();
+			Gl.glMatrixMode(Gl.GL_MODELVIEW);
 		}
 
 		static double Sample (Keyframer path, Keyframer.ChannelType channel, double time)
