@@ -1,0 +1,100 @@
+using System;
+using System.Collections;
+using System.Threading;
+using Talnetec.Glue;
+using Talnetec.Main;
+using Talnetec.Video;
+using Tao.Sdl;
+using Xunit;
+
+namespace Talnetec.Tests
+{
+	/// <summary>
+	/// The SDL window's events, the clock's seek and the Timer effect.
+	/// </summary>
+	public class VideoTests
+	{
+		static void Push(Sdl.SDL_Event e)
+		{
+			Assert.True(Sdl.SDL_PushEvent(out e) == 0, Sdl.SDL_GetError());
+		}
+
+		static Sdl.SDL_Event Key(int sym)
+		{
+			Sdl.SDL_Event e = new Sdl.SDL_Event();
+			e.type = Sdl.SDL_KEYDOWN;
+			e.key.type = Sdl.SDL_KEYDOWN;
+			e.key.keysym.sym = sym;
+			return e;
+		}
+
+		[Fact]
+		public void DisplayTurnsSdlEventsIntoQuitResizeAndKeys()
+		{
+			Demo.Start();
+			string keys = "";
+			KeyBoard.KeyEventHandler handler = delegate(object sender, KeyBoard.KeyEventArgs e) { keys += e.Key; };
+			KeyBoard.KeyDown += handler;
+			try
+			{
+				Push(Key('q'));
+				Core.Video.Display();
+				Assert.Equal("q", keys);
+				Assert.False(Core.Video.Quit);
+
+				Push(Key(Sdl.SDLK_ESCAPE));
+				Core.Video.Display();
+				Assert.True(Core.Video.Quit);
+				Assert.Equal("q\u001b", keys);
+
+				Core.Video.Quit = false;
+				Sdl.SDL_Event quit = new Sdl.SDL_Event();
+				quit.type = Sdl.SDL_QUIT;
+				Push(quit);
+				Core.Video.Display();
+				Assert.True(Core.Video.Quit);
+
+				Sdl.SDL_Event resize = new Sdl.SDL_Event();
+				resize.type = Sdl.SDL_VIDEORESIZE;
+				resize.resize.type = Sdl.SDL_VIDEORESIZE;
+				resize.resize.w = 320;
+				resize.resize.h = 200;
+				Push(resize);
+				Core.Video.Display();
+				Assert.Equal(320, Core.Video.Width);
+				Assert.Equal(200, Core.Video.Height);
+			}
+			finally
+			{
+				KeyBoard.KeyDown -= handler;
+				Core.Video.Quit = false;
+				Core.Video.Resize(640, 480);
+			}
+		}
+
+		[Fact]
+		public void SeekMovesTheClockAndStopsAtZero()
+		{
+			Demo.Start();
+			TimeSpan before = Core.Music.Pos;
+			Core.Music.Seek(-10);
+			Assert.InRange(Core.Music.Pos - before, TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(11));
+			Core.Music.Seek(1000);
+			Assert.InRange(Core.Music.Pos, TimeSpan.Zero, TimeSpan.FromSeconds(1));
+		}
+
+		[Fact]
+		public void TimerWritesTheSecondsSinceItWasMade()
+		{
+			Demo.Start();
+			EffectManager manager = new EffectManager();
+			manager.LoadAllModules("data/effects");
+			Effect timer = manager.CreateEffect("Timer");
+			Thread.Sleep(20);
+			Hashtable parameters = new Hashtable();
+			object returned = timer.GetType().GetMethod("Draw", new Type[] { typeof(Hashtable) }).Invoke(timer, new object[] { parameters });
+			Assert.Same(parameters, returned);
+			Assert.InRange((double)parameters["timer"], -5, -0.02);
+		}
+	}
+}
