@@ -49,7 +49,7 @@ namespace Talnetec.Tests
 			string blur = Demo.Textures("halves") + "<effects><effect type=\"BlurPixelshaded\"><parameter name=\"texture\" type=\"texture\" value=\"halves\"/>" +
 				"<parameter name=\"radius\" type=\"function\" value=\"RADIUS\"/></effect></effects>";
 			Demo.Draw(blur.Replace("RADIUS", "0"));
-			AssertColour(0, 255, 0, Demo.Pixel(345, 240));
+			AssertColour(0, 128, 0, Demo.Pixel(345, 240));
 			Demo.Draw(blur.Replace("RADIUS", "0.1"));
 			byte[] p = Demo.Pixel(345, 240);
 			Assert.True(p[0] > 20 && p[1] > 20, string.Join(",", p));
@@ -69,19 +69,22 @@ namespace Talnetec.Tests
 			string distort = Demo.Textures("halves", "gray", "black") + "<effects><effect type=\"Distort\"><parameter name=\"textureMap\" type=\"texture\" value=\"halves\"/>" +
 				"<parameter name=\"distortMap\" type=\"texture\" value=\"MAP\"/></effect></effects>";
 			Demo.Draw(distort.Replace("MAP", "gray"));
-			AssertColour(255, 0, 0, Demo.Pixel(200, 240));
-			AssertColour(0, 255, 0, Demo.Pixel(440, 240));
+			AssertColour(128, 0, 0, Demo.Pixel(200, 240));
+			AssertColour(0, 128, 0, Demo.Pixel(440, 240));
 			Demo.Draw(distort.Replace("MAP", "black"));
-			AssertColour(0, 255, 0, Demo.Pixel(200, 240));
+			AssertColour(0, 128, 0, Demo.Pixel(200, 240));
 		}
 
 		[Fact]
-		public void BlobPixelshadedDrawsItsRedShader()
+		public void BlobPixelshadedDrawsItsRedShaderAndOnlyItself()
 		{
 			Demo.Draw(Demo.Textures("yellow") + "<effects><effect type=\"Blob_pixelshaded\"><parameter name=\"texture\" type=\"texture\" value=\"yellow\"/>" +
-				"<parameter name=\"amplitude\" type=\"function\" value=\"0.5\"/></effect></effects>");
+				"<parameter name=\"amplitude\" type=\"function\" value=\"0.5\"/></effect><effect type=\"Layer\"><parameter name=\"texture\" type=\"texture\" value=\"yellow\"/>" +
+				"<parameter name=\"width\" type=\"function\" value=\"0.1\"/><parameter name=\"height\" type=\"function\" value=\"0.1\"/>" +
+				"<parameter name=\"x\" type=\"function\" value=\"-0.8\"/><parameter name=\"alpha\" type=\"function\" value=\"1\"/></effect></effects>");
 			AssertColour(255, 25, 25, Demo.Pixel(320, 240));
 			AssertColour(0, 0, 0, Demo.Pixel(5, 5));
+			AssertColour(255, 255, 0, Demo.Pixel(64, 240));
 		}
 
 		[Fact]
@@ -110,8 +113,8 @@ namespace Talnetec.Tests
 			Demo.Draw(Demo.Textures("halves") + "<effects><effect type=\"Grid\"><parameter name=\"texture\" type=\"texture\" value=\"halves\"/>" +
 				"<parameter name=\"u\" type=\"function\" value=\"1-x\"/><parameter name=\"v\" type=\"function\" value=\"y\"/>" +
 				"<parameter name=\"alpha\" type=\"function\" value=\"1\"/></effect></effects>");
-			AssertColour(0, 255, 0, Demo.Pixel(100, 240));
-			AssertColour(255, 0, 0, Demo.Pixel(540, 240));
+			AssertColour(0, 128, 0, Demo.Pixel(100, 240));
+			AssertColour(128, 0, 0, Demo.Pixel(540, 240));
 		}
 
 		[Fact]

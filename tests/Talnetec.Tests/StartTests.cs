@@ -44,7 +44,10 @@ namespace Talnetec.Tests
 				"<effects><effect type=\"Layer\" name=\"layer\" start=\"0\" stop=\"1\"><parameter name=\"texture\" type=\"texture\" value=\"blank\"/>" +
 				"<parameter name=\"width\" type=\"function\" value=\"i(1)\"/></effect></effects></script>");
 			Process process = Run(folder, "");
-			Assert.True(process.WaitForExit(60000), "the demo did not end");
+			bool ended = process.WaitForExit(60000);
+			if (!ended)
+				process.Kill();
+			Assert.True(ended, "the demo did not end");
 			Assert.Equal(0, process.ExitCode);
 		}
 
