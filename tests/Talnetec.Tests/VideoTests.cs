@@ -14,20 +14,6 @@ namespace Talnetec.Tests
 	/// </summary>
 	public class VideoTests
 	{
-		static void Push(Sdl.SDL_Event e)
-		{
-			Assert.True(Sdl.SDL_PushEvent(out e) == 0, Sdl.SDL_GetError());
-		}
-
-		static Sdl.SDL_Event Key(int sym)
-		{
-			Sdl.SDL_Event e = new Sdl.SDL_Event();
-			e.type = Sdl.SDL_KEYDOWN;
-			e.key.type = Sdl.SDL_KEYDOWN;
-			e.key.keysym.sym = sym;
-			return e;
-		}
-
 		[Fact]
 		public void DisplayTurnsSdlEventsIntoQuitResizeAndKeys()
 		{
@@ -37,12 +23,12 @@ namespace Talnetec.Tests
 			KeyBoard.KeyDown += handler;
 			try
 			{
-				Push(Key('q'));
+				SdlEvents.Key('q');
 				Core.Video.Display();
 				Assert.Equal("q", keys);
 				Assert.False(Core.Video.Quit);
 
-				Push(Key(Sdl.SDLK_ESCAPE));
+				SdlEvents.Key(Sdl.SDLK_ESCAPE);
 				Core.Video.Display();
 				Assert.True(Core.Video.Quit);
 				Assert.Equal("q\u001b", keys);
@@ -50,16 +36,11 @@ namespace Talnetec.Tests
 				Core.Video.Quit = false;
 				Sdl.SDL_Event quit = new Sdl.SDL_Event();
 				quit.type = Sdl.SDL_QUIT;
-				Push(quit);
+				SdlEvents.Push(quit);
 				Core.Video.Display();
 				Assert.True(Core.Video.Quit);
 
-				Sdl.SDL_Event resize = new Sdl.SDL_Event();
-				resize.type = Sdl.SDL_VIDEORESIZE;
-				resize.resize.type = Sdl.SDL_VIDEORESIZE;
-				resize.resize.w = 320;
-				resize.resize.h = 200;
-				Push(resize);
+				SdlEvents.Resize(320, 200);
 				Core.Video.Display();
 				Assert.Equal(320, Core.Video.Width);
 				Assert.Equal(200, Core.Video.Height);

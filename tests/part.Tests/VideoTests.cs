@@ -12,30 +12,16 @@ public class VideoTests
 {
 	static Video video = new Video();
 
-	static void Push(Sdl.SDL_Event e)
-	{
-		Assert.True(Sdl.SDL_PushEvent(out e) == 0, Sdl.SDL_GetError());
-	}
-
-	static Sdl.SDL_Event Key(int sym)
-	{
-		Sdl.SDL_Event e = new Sdl.SDL_Event();
-		e.type = Sdl.SDL_KEYDOWN;
-		e.key.type = Sdl.SDL_KEYDOWN;
-		e.key.keysym.sym = sym;
-		return e;
-	}
-
 	[Fact]
 	public void KeysReachKeyDownAndEscapeQuits()
 	{
 		string keys = "";
 		video.KeyDown += delegate(object sender, Video.KeyEventArgs e) { keys += e.Key; };
-		Push(Key('p'));
+		SdlEvents.Key('p');
 		video.Display();
 		Assert.Equal("p", keys);
 		Assert.False(video.Quit);
-		Push(Key(Sdl.SDLK_ESCAPE));
+		SdlEvents.Key(Sdl.SDLK_ESCAPE);
 		video.Display();
 		Assert.True(video.Quit);
 		video.Quit = false;
@@ -44,18 +30,11 @@ public class VideoTests
 	[Fact]
 	public void AResizeEventSetsWidthAndHeight()
 	{
-		Sdl.SDL_Event resize = new Sdl.SDL_Event();
-		resize.type = Sdl.SDL_VIDEORESIZE;
-		resize.resize.type = Sdl.SDL_VIDEORESIZE;
-		resize.resize.w = 400;
-		resize.resize.h = 300;
-		Push(resize);
+		SdlEvents.Resize(400, 300);
 		video.Display();
 		Assert.Equal(400, video.Width);
 		Assert.Equal(300, video.Height);
-		resize.resize.w = 640;
-		resize.resize.h = 480;
-		Push(resize);
+		SdlEvents.Resize(640, 480);
 		video.Display();
 	}
 
