@@ -20,14 +20,14 @@ namespace Talnetec.Glue.Mesh
 		public List<Face> Faces = new List<Face>();
 		public Keyframer Animation = new Keyframer();
 
-		Dictionary<string, Material> materials;
-
 		[NonSerialized]
 		int displayList;
 
+		/// <summary>
+		/// Made with the scene's materials; each face holds the one it is drawn with.
+		/// </summary>
 		public Mesh (Dictionary<string, Material> materials)
 		{
-			this.materials = materials;
 		}
 
 		public void OnDeserialization (object sender)
