@@ -93,6 +93,18 @@ namespace Talnetec.Tests
 		}
 
 		[Fact]
+		public void AnObjectMovedByItsMatrixIsDrawnWhereItsCameraLooks()
+		{
+			File.WriteAllText("data/scenes/moved.xml", File.ReadAllText("data/scenes/quad.xml")
+				.Replace("<Row x=\"0\" y=\"0\" z=\"0\"/>", "<Row x=\"0\" y=\"0\" z=\"4\"/>")
+				.Replace("<Position x=\"0\" y=\"0\" z=\"0\"/>", "<Position x=\"0\" y=\"0\" z=\"4\"/>"));
+			Demo.Draw("<module><filename>Talnetec.exe</filename></module><effects><effect type=\"MeshXmlEffect\">" +
+				"<parameter name=\"rootDirectory\" type=\"System.String\" value=\"data/scenes/\"/>" +
+				"<parameter name=\"filename\" type=\"System.String\" value=\"moved.xml\"/></effect></effects>");
+			AssertQuadInTheCentre();
+		}
+
+		[Fact]
 		public void SceneBinDrawsASerializedScene()
 		{
 			Demo.Start();
@@ -111,8 +123,6 @@ namespace Talnetec.Tests
 			axes.Load3dsToOpenGL();
 			Vertex v = axes * new Vertex(1, 2, 3);
 			Assert.Equal(new double[] { 1, 3, -2 }, new double[] { v.X, v.Y, v.Z });
-			v = (axes * axes) * new Vertex(1, 2, 3);
-			Assert.Equal(new double[] { 1, -2, -3 }, new double[] { v.X, v.Y, v.Z });
 
 			Matrix move = new Matrix();
 			move[0, 3] = 5;
@@ -120,6 +130,8 @@ namespace Talnetec.Tests
 			move[2, 3] = 7;
 			v = move * new Vertex(1, 2, 3);
 			Assert.Equal(new double[] { 6, 8, 10 }, new double[] { v.X, v.Y, v.Z });
+			v = (move * axes) * new Vertex(1, 2, 3);
+			Assert.Equal(new double[] { 6, 10, -8 }, new double[] { v.X, v.Y, v.Z });
 			move.Transpose();
 			Assert.Equal(5, move[3, 0]);
 			Assert.Equal(0, move[0, 3]);

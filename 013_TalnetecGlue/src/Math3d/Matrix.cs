@@ -51,6 +51,9 @@ namespace Talnetec.Glue.Math3d
 			m[3, 3] = 1;
 		}
 
+		/// <summary>
+		/// The matrix that applies a first and then b: (a * b) * v is b * (a * v).
+		/// </summary>
 		public static Matrix operator *(Matrix a, Matrix b)
 		{
 			Matrix r = new Matrix();
@@ -58,7 +61,7 @@ namespace Talnetec.Glue.Math3d
 				for (int col = 0; col < 4; col++) {
 					double sum = 0;
 					for (int k = 0; k < 4; k++) {
-						sum += a[row, k] * b[k, col];
+						sum += b[row, k] * a[k, col];
 					}
 					r[row, col] = sum;
 				}
