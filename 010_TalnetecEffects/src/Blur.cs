@@ -43,7 +43,7 @@ namespace Talnetec.Effects {
 			// 8) = 150.
 			short blurDistX = Convert.ToInt16(((Parser)lengthX.Value).Calculate());
 			int blurDistY = Convert.ToInt32(((Parser)lengthY.Value).Calculate());
-			int p = width;
+			int p = width - 1;
 			for (Int32 y = 1; y < height; y++) {
 				p++;
 				// Working in place, each pixel meets neighbours already blended, so the smear
@@ -68,8 +68,8 @@ namespace Talnetec.Effects {
 					xr &= 0xFF00FF;
 					xg &= 0xFF00FF;
 
-					uint yr = (uint)(((xr - br) * blurDistY >> 8) + br);
-					uint yg = (uint)(((xg - bg) * blurDistY >> 8) + bg);
+					uint yr = (uint)(((br - xr) * blurDistY >> 8) + xr);
+					uint yg = (uint)(((bg - xg) * blurDistY >> 8) + xg);
 
 					yr &= 0xFF00FF;
 					yg &= 0xFF00FF;

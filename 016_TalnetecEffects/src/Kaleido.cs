@@ -18,8 +18,8 @@ namespace Talnetec.Effects {
 			((Glue.Parser)Rotation.Value).SetVar(0,(double)timer.Value);
 			((Glue.Parser)alpha.Value).SetVar(0, (double)timer.Value);
 			Tao.OpenGl.Gl.glDisable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
-			Tao.OpenGl.Gl.glOrtho(1, -1, 1, -1, 100, -100);
 			Tao.OpenGl.Gl.glPushMatrix();
+			Tao.OpenGl.Gl.glOrtho(1, -1, 1, -1, 100, -100);
             Tao.OpenGl.Gl.glLoadIdentity();
 			tex.Bind();
 			Tao.OpenGl.Gl.glActiveTextureARB( Tao.OpenGl.Gl.GL_TEXTURE0_ARB );

@@ -90,12 +90,15 @@ namespace Talnetec.Tests
 		[Fact]
 		public void BlurWithLengthsZeroLeavesTheTextureAsItWas()
 		{
-			Demo.Draw(Demo.Textures("green") + "<effects><effect type=\"Blur\"><parameter name=\"texture\" type=\"texture\" value=\"green\"/>" +
+			EffectManager manager = Demo.Load(Demo.Textures("vhalves") + "<effects><effect type=\"Blur\"><parameter name=\"texture\" type=\"texture\" value=\"vhalves\"/>" +
 				"<parameter name=\"lengthX\" type=\"function\" value=\"0\"/><parameter name=\"lengthY\" type=\"function\" value=\"0\"/></effect></effects>");
-			byte[] texels = new byte[64 * 64 * 3];
-			TextureManager.Get("green").Bind();
-			Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, texels);
-			AssertColour(0, 255, 0, new byte[] { texels[3000], texels[3001], texels[3002] });
+			byte[] before = new byte[512 * 512 * 4], after = new byte[512 * 512 * 4];
+			TextureManager.Get("vhalves").Bind();
+			Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, before);
+			manager.Draw(Core.Music.Pos);
+			TextureManager.Get("vhalves").Bind();
+			Gl.glGetTexImage(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, after);
+			Assert.Equal(before, after);
 		}
 
 		[Fact]
@@ -132,6 +135,9 @@ namespace Talnetec.Tests
 				"<parameter name=\"Facetten\" type=\"System.Int32\" value=\"6\"/><parameter name=\"Rotation\" type=\"function\" value=\"0\"/></effect></effects>");
 			Assert.Equal(Demo.Pixel(470, 280), Demo.Pixel(470, 200));
 			Assert.NotEqual(Demo.Pixel(470, 280), Demo.Pixel(320, 420));
+			double[] modelview = new double[16];
+			Gl.glGetDoublev(Gl.GL_MODELVIEW_MATRIX, modelview);
+			Assert.Equal(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }, modelview);
 		}
 
 		[Fact]
