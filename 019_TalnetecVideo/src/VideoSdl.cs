@@ -28,9 +28,10 @@ namespace Talnetec.Video {
       static string vendor;      /* OpenGL format vendor */ 
       static string videoCard;   /* OpenGL renderer */
       public override void resize() {
+		if (Width == 0 || Height == 0) return;
 		/* set the proper viewport and projection */
 		Console.WriteLine("resizing to " + Width + "x" + Height);
-		int mode = Sdl.SDL_OPENGL | Sdl.SDL_DOUBLEBUF; 
+		int mode = Sdl.SDL_OPENGL | Sdl.SDL_DOUBLEBUF | Sdl.SDL_RESIZABLE; 
 
 		if(FullScreen) mode |= Sdl.SDL_FULLSCREEN;
 

@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Xml;
 using Talnetec.Main;
 using Tao.OpenGl;
@@ -73,6 +75,21 @@ namespace Talnetec.Tests
 			byte[] p = new byte[3];
 			Gl.glReadPixels(x, y, 1, 1, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, p);
 			return p;
+		}
+
+		/// <summary>
+		/// The head of the window's SDL surface in SDL 1.2's own layout: flags, format, w, h.
+		/// </summary>
+		public struct SdlSurface
+		{
+			public int flags;
+			public IntPtr format;
+			public int w, h;
+		}
+
+		public static SdlSurface Surface()
+		{
+			return (SdlSurface)Marshal.PtrToStructure(Tao.Sdl.Sdl.SDL_GetVideoSurface(), typeof(SdlSurface));
 		}
 
 		/// <summary>

@@ -74,7 +74,13 @@ namespace Talnetec.Tests
 			configuration.DataPath = folder;
 			try
 			{
+				// As at start-up: no events waiting, a window whose size is not set yet.
+				Core.Video.Display();
+				Core.Video.Resize(0, 0);
 				configuration.Load("configuration.xml");
+				Core.Video.Display();
+				Assert.Equal(320, Demo.Surface().w);
+				Assert.Equal(240, Demo.Surface().h);
 				Assert.Equal("tried", Core.Video.Title);
 				Assert.Equal(320, Core.Video.Width);
 				Assert.Equal(240, Core.Video.Height);

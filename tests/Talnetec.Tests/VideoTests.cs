@@ -44,6 +44,7 @@ namespace Talnetec.Tests
 				Core.Video.Display();
 				Assert.Equal(320, Core.Video.Width);
 				Assert.Equal(200, Core.Video.Height);
+				Assert.Equal(Sdl.SDL_RESIZABLE, Demo.Surface().flags & Sdl.SDL_RESIZABLE);
 			}
 			finally
 			{
