@@ -29,6 +29,15 @@ namespace Talnetec.Tests
 			Assert.Contains("parse error : ) expected", e.Message);
 		}
 
+		[Fact]
+		public void ChannelZeroReadsTheValueMusicGivesIt()
+		{
+			Demo.Start();
+			Parser parser = new Parser("i(0)");
+			parser.SetSample(Parser.EventChannels);
+			Assert.Equal(2, parser.Calculate(), 9);
+		}
+
 		[Theory]
 		[InlineData(Channel.InterpolationType.Linear, 1, 3)]
 		[InlineData(Channel.InterpolationType.Sawtooth, 1, 1)]

@@ -52,7 +52,7 @@ namespace Talnetec.Main
 			// here are visible to effects reading through Parser.
 			Samples = Parser.EventChannels;
 			
-			Samples[0] = 2.0f;
+			Samples[0] = 2.0;
 			
 			synchronizer.Load("data/synchronizer.xml");
 			synchronizer.Samples = Parser.EventChannels;
