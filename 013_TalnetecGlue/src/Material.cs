@@ -20,19 +20,21 @@ namespace Talnetec.Glue
 		//serialization constructor
 		protected Material (SerializationInfo info, StreamingContext context)
 		{
+			Name = info.GetString("Name");
 			string d = info.GetString("Diffuse");
-			// Each file name is used as both arguments to LoadTexture.
-			Diffuse = TextureManager.LoadTexture(d, d);
+			// Each file name is used as both arguments to LoadTexture; a missing texture stays null.
+			if (d != null) Diffuse = TextureManager.LoadTexture(d, d);
 
 			string l = info.GetString("Lightmap");				
-			Lightmap = TextureManager.LoadTexture(l, l);
+			if (l != null) Lightmap = TextureManager.LoadTexture(l, l);
 		}
 		//this method gets called during serialization
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
-			// Both textures must be set when serializing, since their Filename is read here.
-			info.AddValue("Diffuse", Diffuse.Filename);
-			info.AddValue("Lightmap", Lightmap.Filename);
+			info.AddValue("Name", Name);
+			// A texture that is not set is written as null.
+			info.AddValue("Diffuse", Diffuse == null ? null : Diffuse.Filename);
+			info.AddValue("Lightmap", Lightmap == null ? null : Lightmap.Filename);
 		}
 		
 		public Material(string name) 

@@ -96,7 +96,7 @@ namespace Talnetec.Glue {
 			}
 			
 			// The literal is folded into the IL as a constant, e.g. "-1.5" emits Ldc_R8 -1.5.
-			myIL.Emit(OpCodes.Ldc_R8,sign * double.Parse(s));
+			myIL.Emit(OpCodes.Ldc_R8,sign * double.Parse(s, System.Globalization.CultureInfo.InvariantCulture));
 		}
 		
 		private void readNumberInt32(){
@@ -234,7 +234,7 @@ namespace Talnetec.Glue {
 			
 			TypeBuilder  myTypeBld = myModBuilder.DefineType("DynamicParserAssembly",TypeAttributes.Public);
 						
-			field_vars		= myTypeBld.DefineField("variables",typeof(Hashtable),FieldAttributes.Private);
+			field_vars		= myTypeBld.DefineField("variables",typeof(double[]),FieldAttributes.Private);
 			field_sample    = myTypeBld.DefineField("sample",typeof(Hashtable),FieldAttributes.Public);
 			
 			//----------- constructor			

@@ -88,13 +88,13 @@ namespace Talnetec.Glue
 			TextReader reader = new StreamReader(filename);
 			string line;
 			while((line = reader.ReadLine()) != null){								
-				// Line comments are stripped and each line ends with '\0', and no '\n' is kept, so
-				// lines are passed as separate strings.
+				// Line comments are stripped and each line gets back its '\n' and ends with '\0',
+				// so lines are passed as separate strings.
 				line = Regex.Replace(line, @"//.*$" ,"");
-				line = line + "\0";
+				line = line + "\n\0";
 				arr.Add(line);
 			}
-			
+			reader.Close();
             return (string[])arr.ToArray(typeof(string));
 		}
 		

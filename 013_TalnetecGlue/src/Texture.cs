@@ -110,6 +110,7 @@ namespace Talnetec.Glue
 				case 24: channels = Gl.GL_RGB; break;
 				case 32: channels = Gl.GL_RGBA; break;
 				default:
+				Sdl.SDL_FreeSurface(tempSurface);
 				throw new Exception("bits per pixel " + pix.BitsPerPixel + " not suppooeruto");
 			}	
 			
@@ -122,9 +123,10 @@ namespace Talnetec.Glue
 				console.Warning("file [" + filename + "] has no dimensions of ^2 (is " +surf.w+"x"+surf.h+") expected " + shouldBe); 
    			}
 	        	
-	        // Destroy only logs, so the texture from the constructor is left allocated when a new
-	        // id is generated here.
+	        // Destroy only logs, so the texture from the constructor is deleted here before a new
+	        // id is generated.
 	        Destroy();
+	        Gl.glDeleteTextures(1, ref Id);
         	generateId();
         	Bind();
         	Width  = MakePow2(surf.w);

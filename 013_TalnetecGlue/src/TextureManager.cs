@@ -17,7 +17,7 @@ namespace Talnetec.Glue
 		}
 
 		public static void Add(Texture texture){
-			if(!Contains(texture.Name)) Textures.Add(texture.Name,texture);
+			if(!Contains(texture.Name)) { Textures.Add(texture.Name,texture); textures.Add(texture); }
 			else Console.WriteLine("texture already exists : " + texture.Name);
 		}
 		
@@ -39,12 +39,9 @@ namespace Talnetec.Glue
 			return Textures[name];
 		}
 
-		/// <summary>
-		/// w and h are not used; the texture has zero Width and Height.
-		/// </summary>
 		public static Texture GetTexture(string name,int w,int h){			
 			
-			Texture texture = new Texture();
+			Texture texture = new Texture(w, h);
 			count++;
         	texture.Name   = name;
 			Add(texture);
@@ -71,12 +68,12 @@ namespace Talnetec.Glue
 		}
 		
 		public static void DestroyAllTextures(){			
-			// Only the textures list is walked, and nothing here adds to it, so textures held in
-			// the dictionary are untouched.
+			// Add puts every texture in both the list and the dictionary, so both are emptied.
 			foreach(Texture t in textures){
 				t.Destroy();
 			}
 			textures = new List<Texture>();			
+			Textures.Clear();
 		}
 
 		

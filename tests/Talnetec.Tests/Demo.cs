@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Xml;
 using Talnetec.Main;
 using Tao.OpenGl;
@@ -111,6 +113,20 @@ namespace Talnetec.Tests
 					Gl.glPopMatrix();
 				Gl.glLoadIdentity();
 			}
+		}
+	}
+
+	/// <summary>
+	/// Runs a step under a culture that writes decimals with a comma, as on such a machine.
+	/// </summary>
+	static class DecimalComma
+	{
+		public static void Run(Action step)
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { step(); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
 		}
 	}
 }

@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using Talnetec.Glue;
+using Talnetec.Glue.Logging;
 using Talnetec.Main;
 using Xunit;
 
@@ -29,6 +32,32 @@ namespace Talnetec.Tests
 			EffectManager manager = Demo.Load("<module><filename>Talnetec.exe</filename></module>" + Demo.Textures("yellow") + "<effects>" + effect + "</effects>");
 			System.Exception e = Assert.ThrowsAny<System.Exception>(() => manager.Draw(Core.Music.Pos));
 			Assert.Contains(message, e.Message);
+		}
+
+		[Fact]
+		public void AConsoleHandsWhatItWritesToTheSharedEvent()
+		{
+			string wrote = null;
+			Talnetec.Glue.Logging.Console.WroteEventHandler handler = delegate(object sender, WroteEventArgs e) { wrote = e.Wrote; };
+			Talnetec.Glue.Logging.Console.GeneralWroteEvent += handler;
+			try { new Talnetec.Glue.Logging.Console("test").WriteLine("loading"); }
+			finally { Talnetec.Glue.Logging.Console.GeneralWroteEvent -= handler; }
+			Assert.Equal("loading", wrote);
+		}
+
+		[Fact]
+		public void AMaterialKeepsItsNameAndItsTexturesThroughSerialization()
+		{
+			Demo.Start();
+			Material material = new Material("quad");
+			material.Diffuse = TextureManager.LoadTexture("testdata/yellow.png", "testdata/yellow.png");
+			MemoryStream stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, material);
+			stream.Position = 0;
+			Material copy = (Material)new BinaryFormatter().Deserialize(stream);
+			Assert.Equal("quad", copy.Name);
+			Assert.Same(material.Diffuse, copy.Diffuse);
+			Assert.Null(copy.Lightmap);
 		}
 
 		[Fact]

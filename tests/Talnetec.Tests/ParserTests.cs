@@ -14,9 +14,11 @@ namespace Talnetec.Tests
 		[InlineData("2*-3", -6)]
 		[InlineData("s(0)+c(0)*2", 2)]
 		[InlineData("t+x*10+y*100+z*1000", 4321)]
+		[InlineData("0.5*3", 1.5)]
 		public void ParserCalculatesItsExpression(string expression, double expected)
 		{
-			Parser parser = new Parser(expression);
+			Parser parser = null;
+			DecimalComma.Run(() => parser = new Parser(expression));
 			for (int i = 0; i < 4; i++)
 				parser.SetVar(i, i + 1);
 			Assert.Equal(expected, parser.Calculate(), 9);

@@ -154,6 +154,9 @@ namespace Talnetec.Tests
 			Assert.Equal(0, m[0, 0], 9);
 			Assert.Equal(1, m[2, 2], 9);
 			Assert.Equal(1, m[3, 3]);
+
+			q.LoadEuler(0, 0, 3 * Math.PI / 4);
+			Assert.Equal(3 * Math.PI / 4, q.Euler.X, 9);
 		}
 
 		[Fact]

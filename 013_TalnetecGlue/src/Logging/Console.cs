@@ -67,7 +67,7 @@ namespace Talnetec.Glue.Logging
 			public void Wrote(string s){
 				// Message output
 				if( GeneralWroteEvent!= null )
-					GeneralWroteEvent( null, null );
+					GeneralWroteEvent( null, new WroteEventArgs(s) );
 			}
 		}
 }

@@ -84,11 +84,11 @@ namespace Talnetec.Glue.Math3d
 			get {
 				Vertex r = new Vertex();
 				
-				// Atan of a ratio returns only -pi/2..pi/2, and Asin needs its argument within
+				// Atan2 keeps the quadrant, so angles run -pi..pi; Asin needs its argument within
 				// -1..1.
-				r.X = Math.Atan(2*(W*Z-X*Y)/(W*W+X*X-Y*Y-Z*Z));
+				r.X = Math.Atan2(2*(W*Z-X*Y), W*W+X*X-Y*Y-Z*Z);
 		    	r.Y = Math.Asin(2*(W*Y+X*Z));
-		    	r.Z = Math.Atan(2*(W*X-Y*Z)/(W*W-X*X-Y*Y+Z*Z));
+		    	r.Z = Math.Atan2(2*(W*X-Y*Z), W*W-X*X-Y*Y+Z*Z);
 				
 				return r;
 			}
