@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 using Talnetec.Glue;
@@ -52,7 +53,7 @@ public class Synchronizer
 				// Every keyframe gets the value 1; only its time comes from the file, and the
 				// label is read but not used.
 				double value = 1;
-				double time  = Convert.ToDouble(  valueNode.Attributes.GetNamedItem("time").InnerText  );
+				double time  = Convert.ToDouble(  valueNode.Attributes.GetNamedItem("time").InnerText, CultureInfo.InvariantCulture  );
 				
 				string label  = valueNode.Attributes.GetNamedItem("label").InnerText ;
 				

@@ -21,7 +21,9 @@ namespace Talnetec.Tests
 			Demo.Start();
 			Loader_xml loader = new Loader_xml();
 			loader.DataDir = "testdata/";
-			return loader.Load(filename);
+			Object scene = null;
+			DecimalComma.Run(() => scene = loader.Load(filename));
+			return scene;
 		}
 
 		static void AssertQuadInTheCentre()
@@ -69,6 +71,8 @@ namespace Talnetec.Tests
 			Assert.Equal(20, camera.Path[Keyframer.ChannelType.Pos_z].GetInterpolatedKeyframe(1), 9);
 			Assert.Equal(5, camera.Path[Keyframer.ChannelType.Pos_y].GetInterpolatedKeyframe(1), 9);
 			Assert.Equal(2, camera.Path[Keyframer.ChannelType.Look_y].GetInterpolatedKeyframe(0), 9);
+			Assert.Equal(2, camera.Path[Keyframer.ChannelType.Look_y].LastKeyframeTime, 9);
+			Assert.Equal(4, camera.Path[Keyframer.ChannelType.Look_y].GetInterpolatedKeyframe(2), 9);
 			Assert.Equal(30, camera.Path[Keyframer.ChannelType.Roll].GetInterpolatedKeyframe(1), 9);
 		}
 

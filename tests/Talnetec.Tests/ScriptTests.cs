@@ -29,7 +29,7 @@ namespace Talnetec.Tests
 				"<include><filename>" + included + "</filename></include></script>");
 			// A new Script has an EffectManager of its own, which knows the effects of the module only.
 			Script script = new Script();
-			script.Load(document.SelectNodes("//script/*"));
+			DecimalComma.Run(() => script.Load(document.SelectNodes("//script/*")));
 
 			Effect layer = script.effectManager.Effects[0];
 			Assert.Equal("layer", layer.Name);
@@ -84,15 +84,15 @@ namespace Talnetec.Tests
 		public void SynchronizerChannelsAreReadByI()
 		{
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
-			File.WriteAllText(file, "<Synchronizer><Channel id=\"3\" type=\"Sawtooth\"><Key time=\"0\" label=\"a\"/><Key time=\"2\" label=\"b\"/></Channel>" +
+			File.WriteAllText(file, "<Synchronizer><Channel id=\"3\" type=\"Sawtooth\"><Key time=\"0\" label=\"a\"/><Key time=\"2.5\" label=\"b\"/></Channel>" +
 				"<Channel id=\"4\" type=\"Block\"><Key time=\"0.5\" label=\"c\"/></Channel></Synchronizer>");
 			Synchronizer synchronizer = new Synchronizer();
 			synchronizer.Samples = new Hashtable();
-			synchronizer.Load(file);
+			DecimalComma.Run(() => synchronizer.Load(file));
 			synchronizer.SetTime(1);
 			Parser parser = new Parser("i(3)*10+i(4)");
 			parser.SetSample(synchronizer.Samples);
-			Assert.Equal(6, parser.Calculate(), 6);
+			Assert.Equal(5, parser.Calculate(), 6);
 		}
 
 		[Fact]

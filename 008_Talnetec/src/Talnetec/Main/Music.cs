@@ -23,6 +23,7 @@ namespace Talnetec.Main
 		// The mixer keeps only a pointer to the finished callback, so the delegate is held here
 		// for as long as it is hooked.
 		SdlMixer.MusicFinishedDelegate finished;
+		IntPtr 		music;
 		
 		public void called()
 		{
@@ -91,7 +92,6 @@ namespace Talnetec.Main
 		
 		public void Play(string fileName)
 		{
-			IntPtr 		music;
 			// When the track ends, MusicFinished ends the demo.
 			finished = new SdlMixer.MusicFinishedDelegate(MusicFinished);
 			SdlMixer.Mix_HookMusicFinished(finished);
@@ -115,6 +115,7 @@ namespace Talnetec.Main
 		public void Stop()
 		{
 			SdlMixer.Mix_HaltMusic();
+			SdlMixer.Mix_FreeMusic(music);
 		}
 		
 		public void MusicFinished()

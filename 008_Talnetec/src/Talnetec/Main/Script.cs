@@ -168,8 +168,8 @@ namespace Talnetec.Main
 				
 				eff.Name = nodeList.Attributes.GetNamedItem("name").InnerText;
 				console.WriteLine(eff.Name);
-				eff.Start = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("start").InnerText));
-				eff.Stop = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("stop").InnerText));
+				eff.Start = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("start").InnerText, System.Globalization.CultureInfo.InvariantCulture));
+				eff.Stop = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("stop").InnerText, System.Globalization.CultureInfo.InvariantCulture));
 
 
 				foreach ( XmlNode node in nodeList.ChildNodes )

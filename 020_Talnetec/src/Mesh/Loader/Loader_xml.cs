@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using Tao.OpenGl;
@@ -31,6 +32,8 @@ namespace Talnetec.Mesh.Loader
         private Console console;
         private string position;
 		private Talnetec.Glue.Mesh.Object scene;
+		// The time in seconds of each of a target's positions, by target name.
+		private Dictionary<string, List<double>> targetTimes = new Dictionary<string, List<double>>();
 		public string DataDir = "./";
         
         public Loader_xml() {
@@ -57,9 +60,9 @@ namespace Talnetec.Mesh.Loader
            // afterwards into the layout Matrix expects.
            foreach (XmlNode e in root.SelectNodes("./Row")) {
 				console.WriteLine(position+"| " + e.Name);
-				result[row, 0] = Double.Parse(e.Attributes["x"].Value);
-                result[row, 1] = Double.Parse(e.Attributes["y"].Value);
-                result[row, 2] = Double.Parse(e.Attributes["z"].Value);
+				result[row, 0] = Double.Parse(e.Attributes["x"].Value, CultureInfo.InvariantCulture);
+                result[row, 1] = Double.Parse(e.Attributes["y"].Value, CultureInfo.InvariantCulture);
+                result[row, 2] = Double.Parse(e.Attributes["z"].Value, CultureInfo.InvariantCulture);
 			    row++;
             }
             result.Transpose();
@@ -69,17 +72,17 @@ namespace Talnetec.Mesh.Loader
         }
 
          private Quaternion loadQuaternion(XmlNode node) {
-             double x = Double.Parse(node.Attributes["x"].Value);
-             double y = Double.Parse(node.Attributes["y"].Value);
-             double z = Double.Parse(node.Attributes["z"].Value);
-             double w = Double.Parse(node.Attributes["w"].Value);
+             double x = Double.Parse(node.Attributes["x"].Value, CultureInfo.InvariantCulture);
+             double y = Double.Parse(node.Attributes["y"].Value, CultureInfo.InvariantCulture);
+             double z = Double.Parse(node.Attributes["z"].Value, CultureInfo.InvariantCulture);
+             double w = Double.Parse(node.Attributes["w"].Value, CultureInfo.InvariantCulture);
              return new Quaternion(x, y, z, w);
          }
 
          private Vertex loadPosition(XmlNode node) {
-             double x = Double.Parse(node.Attributes["x"].Value);
-             double y = Double.Parse(node.Attributes["y"].Value);
-             double z = Double.Parse(node.Attributes["z"].Value);
+             double x = Double.Parse(node.Attributes["x"].Value, CultureInfo.InvariantCulture);
+             double y = Double.Parse(node.Attributes["y"].Value, CultureInfo.InvariantCulture);
+             double z = Double.Parse(node.Attributes["z"].Value, CultureInfo.InvariantCulture);
              return new Vertex(x, y, z);
          }
 
@@ -95,15 +98,19 @@ namespace Talnetec.Mesh.Loader
                 // with the axis conversion.
                 Matrix transform = loadMatrix(target.SelectSingleNode("./Matrix")) * this.AxisConvertMatrix;
                List<Vertex> keyposition = new List<Vertex>();
+               List<double> keytime = new List<double>();
 
                // support for animated targets.
                foreach (XmlNode key in  position.SelectNodes("Anim/Position_XYZ/Key")) {
+                   string time = key.Attributes["time"].Value;
+                   keytime.Add(Double.Parse(time.Substring(0, time.Length -1), CultureInfo.InvariantCulture) / fps);
                    keyposition.Add( transform * loadPosition(key));
                }            
                // Every target ends up with at least one position, so cameras can always take a
                // lookat point from it.
-               if (keyposition.Count < 1 ) keyposition.Add(wPos);
+               if (keyposition.Count < 1 ) { keyposition.Add(wPos); keytime.Add(0); }
                result[name] = keyposition;
+               targetTimes[name] = keytime;
            }
            return result;
         }
@@ -115,7 +122,7 @@ namespace Talnetec.Mesh.Loader
                  // Time attributes look like "50F". The last character is dropped before parsing,
                  // which assumes exactly one trailing character.
                  time = time.Substring(0, time.Length -1); // truncate the F which should stand for frame but doesn't
-                 k.AddPosition(Double.Parse(time) / fps , loadPosition(key));
+                 k.AddPosition(Double.Parse(time, CultureInfo.InvariantCulture) / fps , loadPosition(key));
                   total++;
              }
             // Fallback keys make sure every track has at least one entry: origin, identity
@@ -132,7 +139,7 @@ namespace Talnetec.Mesh.Loader
 				 // W is negated on every key to match the handedness of the target coordinate
 				 // system.
 				 q.W = -q.W;
-                 k.AddRotation(Double.Parse(time) / fps , q );
+                 k.AddRotation(Double.Parse(time, CultureInfo.InvariantCulture) / fps , q );
                   total++;
              }
 
@@ -144,8 +151,8 @@ namespace Talnetec.Mesh.Loader
              foreach (XmlNode key in  node.SelectNodes("Roll/Anim/Bezier_XYZ/Key")) {
                  string time = key.Attributes["time"].Value;
                  time = time.Substring(0, time.Length -1); // truncate the F which should stand for frame but doesn't
-                 double v = Double.Parse(key.Attributes["v"].Value);
-                 k.AddRoll(Double.Parse(time) / fps ,  v);
+                 double v = Double.Parse(key.Attributes["v"].Value, CultureInfo.InvariantCulture);
+                 k.AddRoll(Double.Parse(time, CultureInfo.InvariantCulture) / fps ,  v);
                  total++;
              }
              if (total == 0) k.AddRoll(0, 0); 
@@ -156,7 +163,7 @@ namespace Talnetec.Mesh.Loader
              foreach (XmlNode key in  node.SelectNodes("Scale/Anim/Bezier_Scale/Key")) {
                  string time = key.Attributes["time"].Value;
                  time = time.Substring(0, time.Length -1); // truncate the F which should stand for frame but doesn't
-                 k.AddScale(Double.Parse(time) / fps,loadPosition(key));
+                 k.AddScale(Double.Parse(time, CultureInfo.InvariantCulture) / fps,loadPosition(key));
                   total++;
              }
              if (total == 0)k.AddScale(0, new Vertex(1,1,1));
@@ -170,9 +177,9 @@ namespace Talnetec.Mesh.Loader
                 string name = c.Attributes["name"].Value;
 
                 Matrix transform = loadMatrix(c.SelectSingleNode("./Matrix")) *  this.AxisConvertMatrix;       
-                cameraData.ClipNear = Double.Parse(c.Attributes["nearClip"].Value);
-                cameraData.ClipFar = Double.Parse(c.Attributes["farClip"].Value);
-                cameraData.Fov = Double.Parse(c.Attributes["fov"].Value);
+                cameraData.ClipNear = Double.Parse(c.Attributes["nearClip"].Value, CultureInfo.InvariantCulture);
+                cameraData.ClipFar = Double.Parse(c.Attributes["farClip"].Value, CultureInfo.InvariantCulture);
+                cameraData.Fov = Double.Parse(c.Attributes["fov"].Value, CultureInfo.InvariantCulture);
 
                 // algemene camerastuff.
 
@@ -187,9 +194,8 @@ namespace Talnetec.Mesh.Loader
                 int ii = 0;
 
                 foreach (Vertex v in plist) {
-                    // Lookat keys are placed at integer times 0, 1, 2… by index, not by the
-                    // target's own key times.
-                    cameraData.Path.AddLookat(ii, v);
+                    // Lookat keys are placed at the target's own key times.
+                    cameraData.Path.AddLookat(targetTimes[targetName][ii], v);
 					ii++;
                 }
 
@@ -204,7 +210,7 @@ namespace Talnetec.Mesh.Loader
                 foreach (XmlNode key in  c.SelectNodes("Position/Anim/Position_XYZ/Key")) {
                     string time = key.Attributes["time"].Value;
                     time = time.Substring(0, time.Length -1); // truncate the F which should stand for frame but doesn't
-                    kf.AddPosition(Double.Parse(time) / fps, transform * loadPosition(key));
+                    kf.AddPosition(Double.Parse(time, CultureInfo.InvariantCulture) / fps, transform * loadPosition(key));
                     ii++; // teller
                 }
                 // A camera with no position keys keeps one static key at its axis-converted
@@ -277,9 +283,9 @@ namespace Talnetec.Mesh.Loader
                     
                 // en normals inlezen.
                 Vertex n = new Vertex();
-                n.X = double.Parse(e2.Attributes["nx"].Value);
-                n.Y = double.Parse(e2.Attributes["ny"].Value);
-                n.Z = double.Parse(e2.Attributes["nz"].Value);
+                n.X = double.Parse(e2.Attributes["nx"].Value, CultureInfo.InvariantCulture);
+                n.Y = double.Parse(e2.Attributes["ny"].Value, CultureInfo.InvariantCulture);
+                n.Z = double.Parse(e2.Attributes["nz"].Value, CultureInfo.InvariantCulture);
 
               
             }
@@ -296,11 +302,11 @@ namespace Talnetec.Mesh.Loader
                     int zero = int.Parse( e3.Attributes["id"].Value);
 
                     TextureCoordinate tex = new TextureCoordinate();
-                    tex.u = double.Parse(e3.Attributes["u"].Value);
+                    tex.u = double.Parse(e3.Attributes["u"].Value, CultureInfo.InvariantCulture);
                     // V is flipped, so v = 0.25 is stored as 0.75, because the file's texture
                     // origin is opposite to OpenGL's.
-                    tex.v = 1.0-double.Parse(e3.Attributes["v"].Value); // me flips berus!
-                    double w = double.Parse(e3.Attributes["w"].Value);
+                    tex.v = 1.0-double.Parse(e3.Attributes["v"].Value, CultureInfo.InvariantCulture); // me flips berus!
+                    double w = double.Parse(e3.Attributes["w"].Value, CultureInfo.InvariantCulture);
                     // package in een array en gooien maar.
                     myMesh.Textures[channel].Add(tex);
                 }
@@ -389,13 +395,11 @@ namespace Talnetec.Mesh.Loader
                            // separator.
                            Stream input = new FileStream(DataDir + filename, FileMode.Open );
                            GZipStream gz = new GZipStream(input, CompressionMode.Decompress, false);
-                           doc.Load(gz);
-                           gz.Close();
+                           try { doc.Load(gz); } finally { gz.Close(); }
                            break;
                 default: 
                            Stream i = new FileStream(DataDir + filename, FileMode.Open );
-		                   doc.Load(i);
-		                   i.Close();
+		                   try { doc.Load(i); } finally { i.Close(); }
 		                   break;
             }
 			
