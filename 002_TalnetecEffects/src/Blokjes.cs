@@ -72,6 +72,7 @@ namespace Talnetec.Effects
 					((Parser)spacing.Value).SetVar(1, x);
 					((Parser)center_x.Value).SetVar(1, x);
 					((Parser)center_y.Value).SetVar(1, x);
+					spacing2 = ((Parser)spacing.Value).Calculate();
 					Gl.glPushMatrix();
 					Gl.glTranslated((x - 0.5) * spacing2, (y - 0.5) * spacing2, 0.0);
 					// The angle formula counts in whole turns, so 0.25 gives a quarter turn on top

@@ -40,8 +40,8 @@ namespace Talnetec.Effects
         {
         }
         /// <summary>
-        /// ReadLine drops each line break, and a NUL is appended so that GL, given null lengths,
-        /// reads each array element up to that terminator.
+        /// Each line gets back the line break that ReadLine drops, and a NUL so that GL, given
+        /// null lengths, reads each array element up to that terminator.
         /// </summary>
         string[] readFile(string filename)
         {
@@ -50,9 +50,10 @@ namespace Talnetec.Effects
             string line;
             while ((line = reader.ReadLine()) != null)
             {
-                line += "\0";
+                line += "\n\0";
                 arr.Add(line);
             }
+            reader.Close();
             return (string[])arr.ToArray(typeof(string));
         }
 

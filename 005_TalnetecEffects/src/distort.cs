@@ -31,7 +31,7 @@ namespace Talnetec.Effects
 
 			void main(void)
 			{
-				vec4 c;
+				vec4 c = vec4(0.0);
 				for (float i = 0.0; i < 2.0*3.14; i += 2.0*3.14/float(blurPasses)) {
 					c += texture2D( Texture0, 
 							texCoord + 

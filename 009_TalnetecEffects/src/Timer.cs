@@ -22,8 +22,8 @@ namespace Talnetec.Effects
 		public Hashtable Draw(Hashtable parameters)
 		{
 			// Ticks count 100-nanosecond units, so multiplying by 1e-7 gives seconds; 2.5 seconds
-			// elapsed stores -2.5.
-			parameters["timer"] = (time.Ticks - DateTime.Now.Ticks)*1e-7;
+			// elapsed stores 2.5.
+			parameters["timer"] = (DateTime.Now.Ticks - time.Ticks)*1e-7;
 			return parameters;
 		}
 	}

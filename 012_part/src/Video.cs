@@ -204,7 +204,7 @@ public class Video
     /// <summary>
     /// Numebr of frames between each recalculation of fps
     /// </summary>
-    public int Counter = 10;
+    public int Counter = 50;
     /// <summary>
     /// The last time
     /// </summary>
@@ -285,8 +285,8 @@ public class Video
         // Both fields already hold these values, so these setters do not call resize.
         Width = 640;
         Height = 480;
-        Tao.OpenGl.Gl.glOrtho(0.0, Width, Height, 0, 0.0, 1.0);
         Tao.OpenGl.Gl.glLoadIdentity();
+        Tao.OpenGl.Gl.glOrtho(0.0, Width, Height, 0, 0.0, 1.0);
     }
     /// <summary>
     /// Destructor for the Video object

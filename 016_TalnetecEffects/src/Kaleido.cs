@@ -38,9 +38,9 @@ namespace Talnetec.Effects {
 			// mirror seam breaks; zero facets gives an infinite angle.
 			double angle = 2*Math.PI /( (int) Facetten.Value); 
 			double direction = 1;
-			// With 6 facets, angle is about 1.047; floating accumulation can leave i just under
-			// 2*PI, drawing one extra overlapping triangle.
-			for (double i=0; i < 2*Math.PI; i+=angle){
+			// With 6 facets, angle is about 1.047; the loop stops half a step short of 2*PI, so
+			// floating accumulation that leaves i just under 2*PI draws no extra triangle.
+			for (double i=0; i < 2*Math.PI - angle/2; i+=angle){
 				double helpx=Math.Cos(rot);
 				double helpy=Math.Sin(rot);
 				Tao.OpenGl.Gl.glTexCoord2d(helpx,helpy);

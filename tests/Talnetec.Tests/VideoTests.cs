@@ -76,7 +76,7 @@ namespace Talnetec.Tests
 			Hashtable parameters = new Hashtable();
 			object returned = timer.GetType().GetMethod("Draw", new Type[] { typeof(Hashtable) }).Invoke(timer, new object[] { parameters });
 			Assert.Same(parameters, returned);
-			Assert.InRange((double)parameters["timer"], -5, -0.02);
+			Assert.InRange((double)parameters["timer"], 0.02, 5);
 		}
 	}
 }

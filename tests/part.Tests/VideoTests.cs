@@ -11,6 +11,25 @@ using Xunit;
 public class VideoTests
 {
 	static Video video = new Video();
+	// The modelview matrix as the constructor leaves it, read before any test resizes the window.
+	static float[] modelview = Modelview();
+
+	static float[] Modelview()
+	{
+		float[] m = new float[16];
+		Gl.glGetFloatv(Gl.GL_MODELVIEW_MATRIX, m);
+		return m;
+	}
+
+	[Fact]
+	public void TheWindowStartsWithPixelCoordinatesFromItsTopLeft()
+	{
+		// x 0..640 maps to -1..1 and y 0..480 to 1..-1.
+		Assert.Equal(2.0 / 640, modelview[0], 6);
+		Assert.Equal(-2.0 / 480, modelview[5], 6);
+		Assert.Equal(-1, modelview[12], 6);
+		Assert.Equal(1, modelview[13], 6);
+	}
 
 	[Fact]
 	public void KeysReachKeyDownAndEscapeQuits()
