@@ -66,25 +66,25 @@ namespace Talnetec.Video {
 	    Tao.OpenGl.Gl.glClearColor(0, 0, 0, 0);
 		
 		/* Setup our projection. */
-		Tao.OpenGl.Gl.glMatrixMode(5889); 
+		Tao.OpenGl.Gl.glMatrixMode(Tao.OpenGl.Gl.GL_PROJECTION); 
 		Tao.OpenGl.Gl.glLoadIdentity();
 		// Maps the unit square to the window, so coordinates from 0 to 1 span the whole viewport
 		// on both axes.
 		Tao.OpenGl.Gl.glOrtho(0, 1, 0, 1, -1, 1);
 
-		Tao.OpenGl.Gl.glShadeModel(7425);
+		Tao.OpenGl.Gl.glShadeModel(Tao.OpenGl.Gl.GL_SMOOTH);
 
 		/*
 		 * Set the depth function to LEQUAL, and enable
 		 * depth testing.
 		 */
         Tao.OpenGl.Gl.glClearDepth(1.0);
-		Tao.OpenGl.Gl.glEnable(2929);
+		Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
 		// A cleared depth of 1.0 with a less-or-equal test lets fragments at the far plane still
 		// pass.
-		Tao.OpenGl.Gl.glDepthFunc(515);
+		Tao.OpenGl.Gl.glDepthFunc(Tao.OpenGl.Gl.GL_LEQUAL);
 
-	    Tao.OpenGl.Gl.glHint(3152, 4354);
+	    Tao.OpenGl.Gl.glHint(Tao.OpenGl.Gl.GL_PERSPECTIVE_CORRECTION_HINT, Tao.OpenGl.Gl.GL_NICEST);
       }
     public void KeyDownEventHandler(Object sender, KeyBoard.KeyEventArgs kea) {
 

@@ -85,9 +85,8 @@ namespace Talnetec.Video {
 			break;
 			case Sdl.SDL_KEYDOWN:
 
-				// Key code 27 is Escape and sets Quit, but the key is still passed on to the
-				// listeners.
-				if((char)sdle.key.keysym.sym == (char)27) Quit = true;
+				// Escape sets Quit, but the key is still passed on to the listeners.
+				if(sdle.key.keysym.sym == Sdl.SDLK_ESCAPE) Quit = true;
 				KeyBoard.KeyPressed((char)sdle.key.keysym.sym);
 			break;
 			case Sdl.SDL_MOUSEMOTION:
