@@ -70,7 +70,7 @@ public class Synchronizer
 	{
 		for( int i = 0; i < TimeMatrix.Length; i++)
 	        if ( TimeMatrix[i] != null )
-	        	Samples[i]=(double)TimeMatrix[i].GetInterpolatedKeyframe(time);
+	        	Samples[i]=TimeMatrix[i].GetInterpolatedKeyframe(time);
 	}
 	
 	

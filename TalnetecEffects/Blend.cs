@@ -89,14 +89,14 @@ namespace Talnetec.Effects {
 				throw new Exception( "ranzige turk! je kan niet [" + type + "] doen als type" );
 
 			// the base texture
-			shader.SetUniform( "baseTex", (int)0 );
+			shader.SetUniform( "baseTex", 0 );
 			// Unit 0 here and unit 1 below match the baseTex and blendTex sampler values.
 			Tao.OpenGl.Gl.glActiveTextureARB( Tao.OpenGl.Gl.GL_TEXTURE0_ARB );
 			Tao.OpenGl.Gl.glBindTexture( Tao.OpenGl.Gl.GL_TEXTURE_2D, t1.Id );
 			Tao.OpenGl.Gl.glEnable( Tao.OpenGl.Gl.GL_TEXTURE_2D );
 
 			// the blended texture
-			shader.SetUniform( "blendTex", (int)1 );
+			shader.SetUniform( "blendTex", 1 );
 			Tao.OpenGl.Gl.glActiveTextureARB( Tao.OpenGl.Gl.GL_TEXTURE1_ARB );
 			Tao.OpenGl.Gl.glBindTexture( Tao.OpenGl.Gl.GL_TEXTURE_2D, t2.Id );
 			Tao.OpenGl.Gl.glEnable( Tao.OpenGl.Gl.GL_TEXTURE_2D );

@@ -62,10 +62,10 @@ namespace Talnetec.Effects
 			// can add or drop a row or column.
 			for (double y = 1.0; y > 0.0; y -= tinyh)
 			{
-				((Parser)angle.Value).SetVar(2, (double)y);
-				((Parser)spacing.Value).SetVar(2, (double)y);
-				((Parser)center_x.Value).SetVar(2,(double)y);
-				((Parser)center_y.Value).SetVar(2,(double)y);
+				((Parser)angle.Value).SetVar(2, y);
+				((Parser)spacing.Value).SetVar(2, y);
+				((Parser)center_x.Value).SetVar(2,y);
+				((Parser)center_y.Value).SetVar(2,y);
 				for (double x = 0.0; x < 1.0; x += tinyw)
 				{
 					((Parser)angle.Value).SetVar(1, x);

@@ -74,14 +74,14 @@ namespace Talnetec.Effects
 
             for (q = 0; q < this.height; q++)
             {
-                ((Parser)u.Value).SetVar(2, (double)q / (double)this.height);
-                ((Parser)v.Value).SetVar(2, (double)q / (double)this.height);
-                ((Parser)alpha.Value).SetVar(2, (double)q / (double)this.height);
+                ((Parser)u.Value).SetVar(2, (double)q / this.height);
+                ((Parser)v.Value).SetVar(2, (double)q / this.height);
+                ((Parser)alpha.Value).SetVar(2, (double)q / this.height);
                 for (h = 0; h < this.width; h++)
                 {
-                    ((Parser)u.Value).SetVar(1, (double)h / (double)this.width);
-                    ((Parser)v.Value).SetVar(1, (double)h / (double)this.width);
-                    ((Parser)alpha.Value).SetVar(1, (double)h / (double)this.width);
+                    ((Parser)u.Value).SetVar(1, (double)h / this.width);
+                    ((Parser)v.Value).SetVar(1, (double)h / this.width);
+                    ((Parser)alpha.Value).SetVar(1, (double)h / this.width);
 
                     // Values are stored row-major, index q*width+h, so all 384 points are
                     // evaluated before any geometry is emitted.

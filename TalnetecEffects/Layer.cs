@@ -57,7 +57,7 @@ namespace Talnetec.Effects
 			((Parser)rotate.Value).SetVar(0,(double)timer.Value);
 
             
-			Gl.glDisable		 ( (int)Gl.GL_DEPTH_TEST	 );
+			Gl.glDisable		 ( Gl.GL_DEPTH_TEST	 );
 			// The identity replaces the current matrix, so the quad ignores earlier transforms;
 			// the pop restores them. Vertices are scaled, then translated, then rotated, so a
 			// nonzero rotation swings the offset quad around the origin.
@@ -66,15 +66,15 @@ namespace Talnetec.Effects
 			Gl.glRotated		 ( ((Parser)rotate.Value).Calculate(),0,0,1	 );
 			Gl.glTranslated		 ( ((Parser)x.Value).Calculate(),((Parser)y.Value).Calculate(),0		 );
 			Gl.glScaled			 ( ((Parser)width.Value).Calculate(),((Parser)height.Value).Calculate(),1     );
-			Gl.glEnable			 ( (int)Gl.GL_BLEND);
+			Gl.glEnable			 ( Gl.GL_BLEND);
 			switch (((string)type.Value))
 			{
-				case "add"		:Gl.glBlendFunc	 ((int)Gl.GL_SRC_ALPHA	,(int)Gl.GL_ONE);break;
+				case "add"		:Gl.glBlendFunc	 (Gl.GL_SRC_ALPHA	,Gl.GL_ONE);break;
 				// Multiplies the scene by the texture colour; source alpha has no effect in this
 				// mode.
-				case "mul"		:Gl.glBlendFunc	 ((int)Gl.GL_ZERO		,(int)Gl.GL_SRC_COLOR);break;
-				case "blend"	:Gl.glBlendFunc	 ((int)Gl.GL_SRC_ALPHA	,(int)Gl.GL_ONE_MINUS_SRC_ALPHA);break;
-				default:throw new Exception("niet "+(string)type.Value+" ondersteund!");
+				case "mul"		:Gl.glBlendFunc	 (Gl.GL_ZERO		,Gl.GL_SRC_COLOR);break;
+				case "blend"	:Gl.glBlendFunc	 (Gl.GL_SRC_ALPHA	,Gl.GL_ONE_MINUS_SRC_ALPHA);break;
+				default:throw new Exception("niet "+type.Value+" ondersteund!");
 			}
 			// When alpha holds no value, the quad falls back to 0.9 opacity.
 			if (alpha.Value !=null)

@@ -153,9 +153,7 @@ namespace Talnetec.Glue
 		
 		public override string ToString ()
 		{
-			string r = "effect[" + Name + "] ";
-			
-			return r;
+			return "effect[" + Name + "] ";
 		}
 		
 	};

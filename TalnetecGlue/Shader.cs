@@ -59,7 +59,7 @@ namespace Talnetec.Glue
 			int loc = Gl.glGetUniformLocationARB(p,name);			
 			// An unknown name gives location -1, which GL silently ignores, unlike GetUniform
 			// which throws. The program must be bound for the value to land.
-			Gl.glUniform1fARB(loc,(float)value);			
+			Gl.glUniform1fARB(loc,value);			
 		}
 		
 		public void SetUniform(string name,int value){			

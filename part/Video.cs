@@ -335,8 +335,7 @@ public class Video
         // and any further flags remain for later frames.
         int err = Tao.OpenGl.Gl.glGetError();
 
-        bool check = (err == 0);
-        if (!check)
+        if (err != Tao.OpenGl.Gl.GL_NO_ERROR)
         {
             System.Console.WriteLine("---------------------");
             System.Console.WriteLine("OPENGL STATE ERROR");
@@ -367,8 +366,7 @@ public class Video
                     break;
                 case Sdl.SDL_KEYDOWN:
                     // Escape sets Quit, but KeyDown is still raised for it.
-                    check = (evt.key.keysym.sym == Sdl.SDLK_ESCAPE);
-                    if (check)
+                    if (evt.key.keysym.sym == Sdl.SDLK_ESCAPE)
                     {
                         Quit = true;
                     }

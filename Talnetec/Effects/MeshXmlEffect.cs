@@ -47,7 +47,7 @@ namespace Talnetec.Effects
         start = DateTime.Now;
         mesh3d = Loader.Load( (string)filename.Value ); // altijd opnieuw invlezen, kan gebruik worden om display list te herbouwen.
         MeshManager.Add(key, mesh3d);
-        ((Talnetec.Glue.Mesh.Object)mesh3d).DestroyInternalDataKeepDisplayList();
+        mesh3d.DestroyInternalDataKeepDisplayList();
         // Second cache entry under the bare file name, so the scene can also be found without
         // knowing the root directory.
         MeshManager.Add((string)filename.Value, mesh3d);

@@ -60,7 +60,7 @@ namespace Talnetec.Main
 			if ( effect == null )
 				return null;
 			
-			effect.Parameters["timer"].Value = (double)((Core.Music.Pos - effect.Start).Ticks) / (double)((effect.Stop - effect.Start).Ticks);
+			effect.Parameters["timer"].Value = (double)(Core.Music.Pos - effect.Start).Ticks / (effect.Stop - effect.Start).Ticks;
 			return effect.Draw();
 		}
 
@@ -121,9 +121,7 @@ namespace Talnetec.Main
 	    /// </summary>
 	    public void Draw(TimeSpan time)
 		{
-			TimeSpan tijd = time;
-			
-    		Core.Video.setTitle( tijd.ToString() );
+    		Core.Video.setTitle( time.ToString() );
     			
 			Dictionary<Texture, List<Effect>> rough = new Dictionary<Texture, List<Effect>>();
 			
@@ -132,7 +130,7 @@ namespace Talnetec.Main
 				if ( effect.RenderTarget != null )
 				{
 				
-					if ( effect.Visable( tijd ) )
+					if ( effect.Visable( time ) )
 					{
 						// Effects are grouped per target texture, so each texture is cleared once
 						// and then gets all of its effects drawn before the copy.
@@ -168,7 +166,7 @@ namespace Talnetec.Main
 			
 			foreach ( Effect effect in Effects )
 			{
-				if ( effect.Visable( tijd ) )
+				if ( effect.Visable( time ) )
 				{
 					Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
 
