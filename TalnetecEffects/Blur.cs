@@ -5,10 +5,9 @@
 using System;
 using Talnetec.Glue;
 using Tao.OpenGl;
-using GLE = Talnetec.Glue.Effect;
 
 namespace Talnetec.Effects {
-	public class Blur : GLE {
+	public class Blur : Effect {
 		/// <summary>
 		/// Grows to fit larger textures; never shrinks.
 		/// </summary>

@@ -123,7 +123,7 @@ namespace Talnetec.Main
 		{
     		Core.Video.setTitle( time.ToString() );
     			
-			Dictionary<Texture, List<Effect>> rough = new Dictionary<Texture, List<Effect>>();
+			Dictionary<Texture, List<Effect>> effectsPerTarget = new Dictionary<Texture, List<Effect>>();
 			
 			foreach ( Effect effect in Effects ) 
 			{
@@ -134,20 +134,20 @@ namespace Talnetec.Main
 					{
 						// Effects are grouped per target texture, so each texture is cleared once
 						// and then gets all of its effects drawn before the copy.
-						if  ( !rough.ContainsKey( effect.RenderTarget ) )
-							rough[effect.RenderTarget] = new List<Effect>();
+						if  ( !effectsPerTarget.ContainsKey( effect.RenderTarget ) )
+							effectsPerTarget[effect.RenderTarget] = new List<Effect>();
 
-						rough[effect.RenderTarget].Add(effect);
+						effectsPerTarget[effect.RenderTarget].Add(effect);
 					}
 				}
 			}
 			
-			foreach ( Texture texture in rough.Keys )
+			foreach ( Texture texture in effectsPerTarget.Keys )
 			{
 				Gl.glViewport (0,0,texture.Width,texture.Height);
 				Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
 				
-				foreach ( Effect effect in rough[texture] ) 
+				foreach ( Effect effect in effectsPerTarget[texture] ) 
 				{
 					// The attribute push and pop keep one effect's GL state from leaking into the
 					// next.

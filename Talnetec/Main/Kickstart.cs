@@ -27,7 +27,7 @@ namespace Talnetec.Main
 		/// Hooked to console output during loading, so every log line redraws the progress screen
 		/// and advances Progress by 0.1.
 		/// </summary>
-		public static void Drawthingy(object sender, WroteEventArgs e)
+		public static void DrawLoadingScreen(object sender, WroteEventArgs e)
 		{
 			Gl.glPushAttrib(Gl.GL_ALL_ATTRIB_BITS);
 			Gl.glPushMatrix();
@@ -115,26 +115,26 @@ namespace Talnetec.Main
 		{		
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 			Core.Init();
-			for ( int i__ = 0; i__ < arguments.Length; i__++)
+			for ( int i = 0; i < arguments.Length; i++)
 			{
-				switch ( arguments[i__] )
+				switch ( arguments[i] )
 				{
 					case "-f" :
 					case "--fullscreen" :
 						// Reads the next argument as the value. A flag given last throws
 						// IndexOutOfRange.
-						Core.Video.FullScreen = (arguments[i__+1]=="true");
-						i__++;
+						Core.Video.FullScreen = (arguments[i+1]=="true");
+						i++;
 					break;
 					case "-d" :
 					case "--data" :
 						// This is set after Init has already loaded configuration.xml, so it only
 						// affects later DataPath reads.
-						Core.Configuration.DataPath = arguments[i__+1];
-						i__++;
+						Core.Configuration.DataPath = arguments[i+1];
+						i++;
 					break;
 					default :
-						throw new Talnetec.Exception("unknown command line option :"+arguments[i__]);
+						throw new Talnetec.Exception("unknown command line option :"+arguments[i]);
 				}
 			}
 			Core.PostInit();
@@ -155,7 +155,7 @@ namespace Talnetec.Main
 			Spinner = TextureManager.LoadTexture("loadingScreen", "data/loadingSpinner.png");
 			// The handler stays attached only while the script loads; it is detached once the
 			// music starts.
-			Console.GeneralWroteEvent +=new Console.WroteEventHandler(Drawthingy);
+			Console.GeneralWroteEvent +=new Console.WroteEventHandler(DrawLoadingScreen);
 			
 			
 			Script script = new Script();
@@ -171,7 +171,7 @@ namespace Talnetec.Main
 			
 			Core.Music.Play("data/demo.ogg");
 		
-			Console.GeneralWroteEvent -=new Console.WroteEventHandler(Drawthingy);
+			Console.GeneralWroteEvent -=new Console.WroteEventHandler(DrawLoadingScreen);
 		
 									
 			KeyBoard.KeyDown +=new KeyBoard.KeyEventHandler(seek);

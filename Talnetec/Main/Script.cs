@@ -128,15 +128,15 @@ namespace Talnetec.Main
 		/// Parameter children are accepted but not applied. The shader attribute names a shader
 		/// that a shaders element built before.
 		/// </summary>
-		public Material LoadMaterial(XmlNode nodeList)
+		public Material LoadMaterial(XmlNode rootNode)
 		{
-				string materialName = nodeList.Attributes.GetNamedItem("name").InnerText;
-				string effectName = nodeList.Attributes.GetNamedItem("shader").InnerText;
+				string materialName = rootNode.Attributes.GetNamedItem("name").InnerText;
+				string shaderName = rootNode.Attributes.GetNamedItem("shader").InnerText;
 				
-				Material material__ = new Material( materialName);
-				material__.SetShader( ShaderManager.Get( effectName ) );
+				Material material = new Material( materialName);
+				material.SetShader( ShaderManager.Get( shaderName ) );
 				
-				foreach ( XmlNode node in nodeList.ChildNodes )
+				foreach ( XmlNode node in rootNode.ChildNodes )
 				{
 					
 					switch ( node.Name )
@@ -148,31 +148,31 @@ namespace Talnetec.Main
 						
 					}
 				}
-				MaterialManager.Set(material__.Name, material__);
-				return material__;
+				MaterialManager.Set(material.Name, material);
+				return material;
 		}		
 		
 		/// <summary>
 		/// Start and stop are in seconds. Effect must define every parameter name the script uses,
 		/// otherwise the indexer fails.
 		/// </summary>
-		public Effect LoadEffect(XmlNode nodeList)
+		public Effect LoadEffect(XmlNode rootNode)
 		{
-				Effect eff = effectManager.CreateEffect( nodeList.Attributes.GetNamedItem("type").InnerText );
+				Effect eff = effectManager.CreateEffect( rootNode.Attributes.GetNamedItem("type").InnerText );
 				
 				
 				// CreateEffect throws on unknown types, so this check only catches a plug-in
 				// constructor yielding null.
 				if ( eff == null )
-					throw new Talnetec.Exception("plugin \""+nodeList.InnerText +"\" not found");
+					throw new Talnetec.Exception("plugin \""+rootNode.InnerText +"\" not found");
 				
-				eff.Name = nodeList.Attributes.GetNamedItem("name").InnerText;
+				eff.Name = rootNode.Attributes.GetNamedItem("name").InnerText;
 				console.WriteLine(eff.Name);
-				eff.Start = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("start").InnerText, System.Globalization.CultureInfo.InvariantCulture));
-				eff.Stop = System.TimeSpan.FromSeconds(System.Convert.ToDouble( nodeList.Attributes.GetNamedItem("stop").InnerText, System.Globalization.CultureInfo.InvariantCulture));
+				eff.Start = System.TimeSpan.FromSeconds(System.Convert.ToDouble( rootNode.Attributes.GetNamedItem("start").InnerText, System.Globalization.CultureInfo.InvariantCulture));
+				eff.Stop = System.TimeSpan.FromSeconds(System.Convert.ToDouble( rootNode.Attributes.GetNamedItem("stop").InnerText, System.Globalization.CultureInfo.InvariantCulture));
 
 
-				foreach ( XmlNode node in nodeList.ChildNodes )
+				foreach ( XmlNode node in rootNode.ChildNodes )
 				{
 					console.WriteLine("doing node : "+node.Name);
 					switch (node.Name)

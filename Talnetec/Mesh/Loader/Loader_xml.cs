@@ -299,7 +299,7 @@ namespace Talnetec.Mesh.Loader
                 // oke voor elke texture vertex rood deze uit :
 
                 foreach( XmlNode e3 in e2.SelectNodes("./TexVertex") ) {
-                    int zero = int.Parse( e3.Attributes["id"].Value);
+                    int id = int.Parse( e3.Attributes["id"].Value);
 
                     TextureCoordinate tex = new TextureCoordinate();
                     tex.u = double.Parse(e3.Attributes["u"].Value, CultureInfo.InvariantCulture);
