@@ -25,7 +25,7 @@ namespace Talnetec.Tests
 			GlExtensionLoader.LoadAllExtensions();
 			Core.Music.Play("testdata/demo.ogg");
 			// The mixer would call back on its own thread when the track ends, and that thread
-			// keeps the test process from exiting; the demo's end is J1's test.
+			// keeps the test process from exiting; StartTests sees the demo end with its track.
 			Tao.Sdl.SdlMixer.Mix_HookMusicFinished(null);
 		}
 
