@@ -210,7 +210,7 @@ namespace Talnetec.Effects {
 			double r=radius(x,y,z);
 			double nx=x+Math.Abs(radius(x-precision,y,z)-r);
 			double ny=y+Math.Abs(radius(x,y-precision,z)-r);
-			double nz=z+Math.Abs(radius(x,y,z-0.001f)-r);
+			double nz=z+Math.Abs(radius(x,y,z-precision)-r);
 			double len=Math.Sqrt(nx*nx+ny*ny+nz*nz);
 			Gl.glNormal3d(-nx/len,-ny/len,nz/len);
 		}

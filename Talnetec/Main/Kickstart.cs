@@ -63,7 +63,7 @@ namespace Talnetec.Main
 			Gl.glTexCoord2d(1,1);
 			Gl.glVertex2d(size+0.01,-0.61);
 			Gl.glTexCoord2d(0,1);
-			Gl.glVertex2d(-0.71,-0.61);
+			Gl.glVertex2d(-size-0.01,-0.61);
 			
 	
 			Gl.glColor4d(0.8862745098039215,0.7215686274509804,0.19607843137254902,0.7);
